@@ -176,7 +176,7 @@ namespace Ninja_Database_Pro_Tests
         /// See if Ninja DB Pro handles a corrupted encrypted file
         /// </summary>
         [Test]
-        [Ignore]
+        [Ignore("Needs a corrupted encrypted database file that is not shipped")]
         public void CorruptedEncryptedDatabaseTest()
         {
             const string directory = "TestDatabases";
@@ -1027,7 +1027,7 @@ namespace Ninja_Database_Pro_Tests
         }
 
         [Test]
-        [Ignore]
+        [Ignore("Expects version 2.5, which is not the library's version constant")]
         public void DatabaseAssemblyVersionTest()
         {
             _ninjaDbPro.OpenDatabase();
@@ -1035,7 +1035,7 @@ namespace Ninja_Database_Pro_Tests
         }
 
         [Test]
-        [Ignore]
+        [Ignore("Expects file version 2.5, which is not the library's file version constant")]
         public void DatabaseFileVersionTest()
         {
             _ninjaDbPro.OpenDatabase();

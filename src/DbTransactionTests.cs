@@ -6,8 +6,6 @@ using System.Data;
 using NUnit.Framework;
 using Ninja_Database_Pro_Tests.TestClasses;
 using TortaliaSoftware.CompareNetObjects;
-using System.Data.OleDb;
-using System.Data.SqlClient;
 
 namespace Ninja_Database_Pro_Tests
 {
