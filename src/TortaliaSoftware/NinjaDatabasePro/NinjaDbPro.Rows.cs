@@ -271,6 +271,7 @@ namespace TortaliaSoftware.NinjaDatabasePro
                 key = table.NextKey++;
                 _keysDirty = true;
                 table.KeyMember.SetValue(row, Convert.ChangeType(key, table.KeyMember.MemberType));
+                Journal(() => table.KeyMember.SetValue(row, Convert.ChangeType(0, table.KeyMember.MemberType)));
             }
             if (context.Partial == null)
             {
