@@ -19,7 +19,8 @@ namespace TortaliaSoftware.NinjaDatabasePro
             {
                 Directory.CreateDirectory(directory);
             }
-            return new FileStream(path, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite | FileShare.Delete);
+            // Unbuffered, so that a read sees what another instance wrote to the same file.
+            return new FileStream(path, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite | FileShare.Delete, 1);
         }
 
         public void DeleteFile(string path)
