@@ -98,7 +98,8 @@ namespace TortaliaSoftware.NinjaDatabasePro
 
         public int RowCount<T>() where T : class, new()
         {
-            return RowKeys(typeof(T)).Count();
+            TableInfo table = GetTable(typeof(T), false);
+            return table == null ? 0 : table.Rows.Count;
         }
 
         public long GetNextPrimaryKeyValue<T>() where T : class, new()
@@ -203,7 +204,7 @@ namespace TortaliaSoftware.NinjaDatabasePro
         {
             CheckOpen();
             TableInfo table;
-            if (_tables.TryGetValue(ClassNameOf(type), out table))
+            if (_tables.TryGetValue(Serializer.TypeName(type), out table))
             {
                 if (table.Type == null)
                 {
@@ -212,7 +213,7 @@ namespace TortaliaSoftware.NinjaDatabasePro
             }
             else if (create)
             {
-                table = new TableInfo { Id = _tablesById.Count == 0 ? 1 : _tablesById.Keys.Max() + 1, ClassName = ClassNameOf(type) };
+                table = new TableInfo { Id = _tablesById.Count == 0 ? 1 : _tablesById.Keys.Max() + 1, ClassName = Serializer.TypeName(type) };
                 Bind(table, type);
             }
             else
@@ -293,7 +294,7 @@ namespace TortaliaSoftware.NinjaDatabasePro
             {
                 WriteRow(table, key, entry, BuildRow(table, row, context, stored));
             }
-            MemberAccessor dirty = MemberAccessor.GetMembers(row.GetType()).FirstOrDefault(o => o.Name == "IsDirty" && o.MemberType == typeof(bool));
+            MemberAccessor dirty = FlagMember(row, "IsDirty");
             if (dirty != null)
             {
                 dirty.SetValue(row, false);
@@ -333,8 +334,16 @@ namespace TortaliaSoftware.NinjaDatabasePro
 
         private static bool? FlagOf(object row, string name)
         {
-            MemberAccessor member = MemberAccessor.GetMembers(row.GetType()).FirstOrDefault(o => o.Name == name && o.MemberType == typeof(bool));
+            MemberAccessor member = FlagMember(row, name);
             return member == null ? (bool?)null : (bool)member.GetValue(row);
+        }
+
+        /// <summary>
+        /// The bool member of the row with that name, or null.
+        /// </summary>
+        private static MemberAccessor FlagMember(object row, string name)
+        {
+            return MemberAccessor.GetMembers(row.GetType()).FirstOrDefault(o => o.Name == name && o.MemberType == typeof(bool));
         }
 
         private static bool Includes(HashSet<string> partial, TableInfo table, string member)

@@ -18,7 +18,6 @@ namespace TortaliaSoftware.NinjaDatabasePro
         private readonly Dictionary<(int, long), KeyValuePair<byte[], DateTime>> _cache = new Dictionary<(int, long), KeyValuePair<byte[], DateTime>>();
         private readonly Queue<(int, long)> _cacheOrder = new Queue<(int, long)>();
         private long _cacheSize;
-        private static readonly Dictionary<Type, string> ClassNames = new Dictionary<Type, string>();
 
         /// <summary>
         /// The most bytes of rows the cache keeps; 0 keeps nothing.
@@ -36,7 +35,7 @@ namespace TortaliaSoftware.NinjaDatabasePro
         public List<Table> LoadSchema()
         {
             CheckOpen();
-            return _tables.Values.OrderBy(o => o.Id).Select(o => new Table { TableType = o.Type ?? ResolveType(o.ClassName), Fields = o.Fields }).ToList();
+            return _tables.Values.OrderBy(o => o.Id).Select(o => new Table { TableType = o.Type ?? Serializer.ResolveType(o.ClassName), Fields = o.Fields }).ToList();
         }
 
         /// <summary>
@@ -159,7 +158,7 @@ namespace TortaliaSoftware.NinjaDatabasePro
                 };
                 _tables[table.ClassName] = table;
                 _tablesById[table.Id] = table;
-                Type type = ResolveType(table.ClassName);
+                Type type = Serializer.ResolveType(table.ClassName);
                 if (type != null)
                 {
                     Bind(table, type);
@@ -357,30 +356,6 @@ namespace TortaliaSoftware.NinjaDatabasePro
             _cache.Clear();
             _cacheOrder.Clear();
             _cacheSize = 0;
-        }
-
-        private static string ClassNameOf(Type type)
-        {
-            lock (ClassNames)
-            {
-                string name;
-                if (!ClassNames.TryGetValue(type, out name))
-                {
-                    name = type.FullName + ", " + type.Assembly.GetName().Name;
-                    ClassNames[type] = name;
-                }
-                return name;
-            }
-        }
-
-        /// <summary>
-        /// The class a table was written for, looked up in the loaded assemblies too; null if not found.
-        /// </summary>
-        private static Type ResolveType(string className)
-        {
-            string typeName = className.Split(',')[0];
-            return Type.GetType(className, false) ?? AppDomain.CurrentDomain.GetAssemblies()
-                .Select(o => o.GetType(typeName)).FirstOrDefault(o => o != null && ClassNameOf(o) == className);
         }
 
         /// <summary>

@@ -10,7 +10,7 @@ namespace TortaliaSoftware.NinjaDatabasePro
         public int TableId { get; set; }
 
         /// <summary>
-        /// The class's full name and assembly name.
+        /// The class's assembly-qualified name without version, culture and key.
         /// </summary>
         public string ClassName { get; set; }
 

@@ -148,12 +148,18 @@ namespace TortaliaSoftware.Serialization
             return _memberMaps.GetOrAdd(type, t => MemberAccessor.GetMembers(t).ToDictionary(m => m.Name));
         }
 
-        private static string TypeName(Type type)
+        /// <summary>
+        /// The type's assembly-qualified name without version, culture and key.
+        /// </summary>
+        internal static string TypeName(Type type)
         {
             return _typeNames.GetOrAdd(type, t => _assemblyDetails.Replace(t.AssemblyQualifiedName, string.Empty));
         }
 
-        private static Type ResolveType(string name)
+        /// <summary>
+        /// The type of a name given by TypeName, looked up in the loaded assemblies first; null if not found.
+        /// </summary>
+        internal static Type ResolveType(string name)
         {
             if (_types.TryGetValue(name, out var type))
             {
