@@ -235,6 +235,7 @@ namespace Ninja_Database_Pro_Tests
 
             Person bush2 = _ninjaDbPro.Load<Person>(bush.PersonId);
             if (!_compareObjects.Compare(bush2, bush)) Assert.Fail(_compareObjects.DifferencesString);
+            _ninjaDbPro.CloseDatabase();
 
         }
 
@@ -998,6 +999,8 @@ namespace Ninja_Database_Pro_Tests
             _ninjaDbPro.Pack();
             Console.WriteLine("Add and remove 2nd: {0}", _ninjaDbPro.DataFileSize);
             Assert.AreEqual(sizeBeforeIndex, _ninjaDbPro.DataFileSize, "Size should not grow.  2nd Try");
+            _ninjaDbPro.CloseDatabase();
+            _ninjaDbPro.DeleteBackup(1);
         }
 
         [Test()]

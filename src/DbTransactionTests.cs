@@ -1083,11 +1083,10 @@ namespace Ninja_Database_Pro_Tests
             var data4 = new Person();
             data4.Name = "R2D2";
             _ninjaDbPro.Save(data4);
-            // Only growth or equal size is checked, because the deleted record's space must not
-            // have been recorded as free when the open transaction was dropped at close. If it had
-            // been, the file might still not shrink, so this assertion only rules out the file
-            // getting smaller.
-            Assert.GreaterOrEqual(_ninjaDbPro.DataFileSize, dataFileSize);
+            // The file must grow, because the deleted record's space must not have been recorded as
+            // free when the open transaction was dropped at close. If it had been, "R2D2" would fit
+            // into that slot and the file would keep its size.
+            Assert.Greater(_ninjaDbPro.DataFileSize, dataFileSize);
         }
 
         [Test]
@@ -1143,6 +1142,8 @@ namespace Ninja_Database_Pro_Tests
             data2.Name = "Han Solo";
             db.Save(data2);
             db.Pack();
+            db.CloseDatabase();
+            db.DeleteEntireDatabase();
         }
 
         [Test]
@@ -1165,6 +1166,8 @@ namespace Ninja_Database_Pro_Tests
             db = new NinjaDbPro("PackMiddleDir", "PackMiddleDb");
             db.OpenDatabase();
             db.Pack();
+            db.CloseDatabase();
+            db.DeleteEntireDatabase();
         }
 
         [Test]
