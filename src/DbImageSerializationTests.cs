@@ -123,8 +123,7 @@ namespace Ninja_Database_Pro_Tests
                 var sourceBitmap = decoder.Frames[0];
                 // The pixels are copied while the file stream is still open. The returned bitmap
                 // does not depend on the stream after disposal.
-                WriteableBitmap bp = new WriteableBitmap(sourceBitmap);
-                return bp;
+                return new WriteableBitmap(sourceBitmap);
             }
         }
 

@@ -55,24 +55,24 @@ namespace Ninja_Database_Pro_Tests
         {
             _ninjaDbPro.OpenDatabase();
 
-            var order = new Person();
-            order.Name = "Sam";
-            order.DateCreated = DateTime.Today;
+            var person = new Person();
+            person.Name = "Sam";
+            person.DateCreated = DateTime.Today;
 
-            _ninjaDbPro.Save(order);
+            _ninjaDbPro.Save(person);
 
             var simpleFields = new List<string>();
             // Only DateCreated is named, so the loaded Person keeps default values for everything
             // else, including its PersonId.
             simpleFields.Add("Person.DateCreated");
 
-            var result = _ninjaDbPro.LoadPartial<Person>(order.PersonId, simpleFields);
+            var result = _ninjaDbPro.LoadPartial<Person>(person.PersonId, simpleFields);
 
             Assert.AreEqual(null, result.Name, "Name should not be loaded");
             // The id is not named in the field list, so it stays 0 even though the record was
             // found by that id.
             Assert.AreEqual(0, result.PersonId, "PersonId should not be loaded");
-            Assert.AreEqual(order.DateCreated, result.DateCreated);
+            Assert.AreEqual(person.DateCreated, result.DateCreated);
         }
 
 
@@ -215,9 +215,9 @@ namespace Ninja_Database_Pro_Tests
         {
             _ninjaDbPro.OpenDatabase();
 
-            var order = new Person();
-            order.DateCreated = DateTime.Today;
-            order.Name = "Sam";
+            var person = new Person();
+            person.DateCreated = DateTime.Today;
+            person.Name = "Sam";
 
             var list = new List<string>();
             // Name is left out of the list, so it is never written, and loading the full record
@@ -225,16 +225,16 @@ namespace Ninja_Database_Pro_Tests
             list.Add("Person.DateCreated");
 
             //Don't save Name
-            _ninjaDbPro.SavePartial(order, list);
+            _ninjaDbPro.SavePartial(person, list);
 
             // SavePartial on a new record still assigns the id, and the result is 1 because the
             // database was cleared in Initialize.
-            Assert.AreEqual(1, order.PersonId);
+            Assert.AreEqual(1, person.PersonId);
 
-            var orderDb = _ninjaDbPro.Load<Person>(order.PersonId);
+            var personDb = _ninjaDbPro.Load<Person>(person.PersonId);
 
-            Assert.AreEqual(order.DateCreated, orderDb.DateCreated);
-            Assert.IsNull(orderDb.Name);
+            Assert.AreEqual(person.DateCreated, personDb.DateCreated);
+            Assert.IsNull(personDb.Name);
         }
 
         /// <summary>

@@ -845,10 +845,10 @@ namespace Ninja_Database_Pro_Tests
         public void EntriesTest()
         {
             // Only prints the type's identity. No database is used.
-            Type customerType = typeof(WpfApplication1.Entries);
-            Console.WriteLine("Assembly.FullName: {0}", customerType.Assembly.FullName);
-            Console.WriteLine("AssemblyQualifiedName: {0}", customerType.AssemblyQualifiedName);
-            Console.WriteLine("FullName: {0}", customerType.FullName);
+            Type entriesType = typeof(WpfApplication1.Entries);
+            Console.WriteLine("Assembly.FullName: {0}", entriesType.Assembly.FullName);
+            Console.WriteLine("AssemblyQualifiedName: {0}", entriesType.AssemblyQualifiedName);
+            Console.WriteLine("FullName: {0}", entriesType.FullName);
         }
 
         [Test()]
@@ -1975,11 +1975,11 @@ namespace Ninja_Database_Pro_Tests
             // Delete only marks the records as removed. The file keeps its size until Pack runs.
             Assert.AreEqual(oldSize, _ninjaDbPro.DataFileSize);
 
-            long recordsPacked = _ninjaDbPro.Pack();
+            long bytesReclaimed = _ninjaDbPro.Pack();
 
-            // Pack returns the number of bytes it reclaimed, not a count of records. With a base
-            // of 8 and oldSize of 120, it must return 112 and leave the file at 8.
-            Assert.AreEqual(oldSize - basePackSize, recordsPacked);
+            // Pack returns the number of bytes it reclaimed. With a base of 8 and oldSize of 120, it
+            // must return 112 and leave the file at 8.
+            Assert.AreEqual(oldSize - basePackSize, bytesReclaimed);
             Assert.AreEqual(basePackSize, _ninjaDbPro.DataFileSize);
 
             TimeSpan elapsed = DateTime.Now.Subtract(start);
@@ -2920,35 +2920,35 @@ namespace Ninja_Database_Pro_Tests
 
             const int version = 2;
 
-            var r1 = new Movie();
-            r1.Version = version;
+            var movie = new Movie();
+            movie.Version = version;
 
             // Writes a TestClasses.Movie and reads it back as a TestClasses2.Movie, whose Version
             // is nullable. The value must land in the nullable member.
             var ser = new Serializer();
-            var b1 = ser.Serialize(r1);
-            var c2 = ser.Deserialize<Ninja_Database_Pro_Tests.TestClasses2.Movie>(b1);
+            var bytes = ser.Serialize(movie);
+            var nullableMovie = ser.Deserialize<Ninja_Database_Pro_Tests.TestClasses2.Movie>(bytes);
 
-            Assert.IsNotNull(c2);
-            Assert.IsNotNull(c2.Version);
-            Assert.AreEqual(r1.Version, c2.Version.Value);
+            Assert.IsNotNull(nullableMovie);
+            Assert.IsNotNull(nullableMovie.Version);
+            Assert.AreEqual(movie.Version, nullableMovie.Version.Value);
         }
 
         [Test()]
         public void NonNullableToNullableProperty()
         {
-            var r1 = new Movie();
+            var movie = new Movie();
             // Same check for ReleaseDate. DateTime equality compares ticks, so the round trip must
             // keep full precision.
-            r1.ReleaseDate = DateTime.Now;
+            movie.ReleaseDate = DateTime.Now;
 
             var ser = new Serializer();
-            var b1 = ser.Serialize(r1);
-            var c2 = ser.Deserialize<Ninja_Database_Pro_Tests.TestClasses2.Movie>(b1);
+            var bytes = ser.Serialize(movie);
+            var nullableMovie = ser.Deserialize<Ninja_Database_Pro_Tests.TestClasses2.Movie>(bytes);
 
-            Assert.IsNotNull(c2);
-            Assert.IsNotNull(c2.ReleaseDate);
-            Assert.AreEqual(r1.ReleaseDate, c2.ReleaseDate.Value);
+            Assert.IsNotNull(nullableMovie);
+            Assert.IsNotNull(nullableMovie.ReleaseDate);
+            Assert.AreEqual(movie.ReleaseDate, nullableMovie.ReleaseDate.Value);
         }
 
         [Test(), ExpectedException(typeof(NinjaDbProException))]

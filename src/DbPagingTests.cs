@@ -237,7 +237,7 @@ namespace Ninja_Database_Pro_Tests
             // This test only prints timings and asserts nothing; it fails only if a call throws.
             var st = new Stopwatch();
             st.Start();
-            var lpPaged = _ninjaDbPro.LoadAll<Person>();
+            var allPeople = _ninjaDbPro.LoadAll<Person>();
             st.Stop();
 
             Console.WriteLine("Load All {0}ms", st.ElapsedMilliseconds);
@@ -245,7 +245,7 @@ namespace Ninja_Database_Pro_Tests
             st.Restart();
             // Page 200 of 25 covers records 4976 to 5000, since (200 - 1) * 25 + 1 = 4976, which
             // lies inside the 10000 saved.
-            var lAll = _ninjaDbPro.LoadPage<Person>(200, 25, true);
+            var page = _ninjaDbPro.LoadPage<Person>(200, 25, true);
             st.Stop();
             Console.WriteLine("Load Page {0}ms", st.ElapsedMilliseconds);
 

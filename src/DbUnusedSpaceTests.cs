@@ -70,7 +70,7 @@ namespace Ninja_Database_Pro_Tests
 
             //Then the index file should be empty
             _ninjaDbPro.OpenDatabase();
-            long dbSize = _ninjaDbPro.IndexFileSize;
+            long indexSize = _ninjaDbPro.IndexFileSize;
 
             Person p = new Person();
             p.Name = "Han";
@@ -84,7 +84,7 @@ namespace Ninja_Database_Pro_Tests
             _ninjaDbPro.CloseDatabase();
             _ninjaDbPro.OpenDatabase();
 
-            Assert.AreEqual(dbSize, _ninjaDbPro.IndexFileSize);
+            Assert.AreEqual(indexSize, _ninjaDbPro.IndexFileSize);
         }
 
         #endregion
