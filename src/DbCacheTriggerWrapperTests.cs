@@ -10,7 +10,7 @@ using TortaliaSoftware.NinjaDatabasePro.Static;
 namespace Ninja_Database_Pro_Tests
 {
     /// <summary>
-    /// The row cache, triggers and the static wrapper (issue 7).
+    /// The row cache, triggers and the static wrapper.
     /// </summary>
     [TestFixture]
     public class DbCacheTriggerWrapperTests

@@ -8,7 +8,7 @@ using TortaliaSoftware.Serialization;
 namespace Ninja_Database_Pro_Tests
 {
     /// <summary>
-    /// Encrypted rows, a caller's Encryptor, the encrypted schema, backups and XML export (issue 6).
+    /// Encrypted rows, a caller's Encryptor, the encrypted schema, backups and XML export.
     /// </summary>
     [TestFixture]
     public class DbFormatAndBackupTests

@@ -15,14 +15,14 @@ namespace Ninja_Database_Pro_Tests
     [TestFixture]
     public class DbGraphTests
     {
-        private const string FileDirectory = "DbGraphTestsDir";
-        private const string FileName = "DbGraphTestsDb";
+        private const string DirectoryName = "DbGraphTestsDir";
+        private const string DatabaseName = "DbGraphTestsDb";
         private NinjaDbPro _db;
 
         [SetUp]
         public void Initialize()
         {
-            new NinjaDbPro(FileDirectory, FileName).DeleteEntireDatabase();
+            new NinjaDbPro(DirectoryName, DatabaseName).DeleteEntireDatabase();
             _db = new NinjaDbPro("GraphDir", "GraphDb") { Storage = new MemoryDatabase() };
             _db.OpenDatabase();
         }
@@ -31,7 +31,7 @@ namespace Ninja_Database_Pro_Tests
         public void Cleanup()
         {
             _db.Dispose();
-            new NinjaDbPro(FileDirectory, FileName).DeleteEntireDatabase();
+            new NinjaDbPro(DirectoryName, DatabaseName).DeleteEntireDatabase();
         }
 
         [Test]
@@ -103,13 +103,13 @@ namespace Ninja_Database_Pro_Tests
                 new OrderDetail { Quantity = 2, Order = order, Item = product },
                 new OrderDetail { Quantity = 1, Order = order, Item = product }
             };
-            using (NinjaDbPro db = new NinjaDbPro(FileDirectory, FileName))
+            using (NinjaDbPro db = new NinjaDbPro(DirectoryName, DatabaseName))
             {
                 db.OpenDatabase();
                 db.Save(order);
             }
 
-            using (NinjaDbPro db = new NinjaDbPro(FileDirectory, FileName))
+            using (NinjaDbPro db = new NinjaDbPro(DirectoryName, DatabaseName))
             {
                 db.OpenDatabase();
                 Order loaded = db.Load<Order>(order.OrderId);

@@ -15,14 +15,14 @@ namespace Ninja_Database_Pro_Tests
     [TestFixture]
     public class DbIndexTests
     {
-        private const string FileDirectory = "DbIndexTestsDir";
-        private const string FileName = "DbIndexTestsDb";
+        private const string DirectoryName = "DbIndexTestsDir";
+        private const string DatabaseName = "DbIndexTestsDb";
         private NinjaDbPro _db;
 
         [SetUp]
         public void Initialize()
         {
-            new NinjaDbPro(FileDirectory, FileName).DeleteEntireDatabase();
+            new NinjaDbPro(DirectoryName, DatabaseName).DeleteEntireDatabase();
             _db = new NinjaDbPro("IndexDir", "IndexDb") { Storage = new MemoryDatabase() };
             _db.OpenDatabase();
         }
@@ -31,7 +31,7 @@ namespace Ninja_Database_Pro_Tests
         public void Cleanup()
         {
             _db.Dispose();
-            new NinjaDbPro(FileDirectory, FileName).DeleteEntireDatabase();
+            new NinjaDbPro(DirectoryName, DatabaseName).DeleteEntireDatabase();
         }
 
         [Test]
@@ -162,7 +162,7 @@ namespace Ninja_Database_Pro_Tests
         [Test]
         public void IndexDefinitionsSurviveReopenAndDynamicIndexFollowsDelete()
         {
-            using (NinjaDbPro db = new NinjaDbPro(FileDirectory, FileName))
+            using (NinjaDbPro db = new NinjaDbPro(DirectoryName, DatabaseName))
             {
                 db.OpenDatabase();
                 db.AddIndex<Customer, string>("Name", "Name", IndexStyle.Dynamic);
@@ -172,7 +172,7 @@ namespace Ninja_Database_Pro_Tests
                 db.Save(new Customer { Name = "Ann" });
             }
 
-            using (NinjaDbPro db = new NinjaDbPro(FileDirectory, FileName))
+            using (NinjaDbPro db = new NinjaDbPro(DirectoryName, DatabaseName))
             {
                 db.OpenDatabase();
                 Assert.IsFalse(db.IndexExists<Customer>("Created"));
