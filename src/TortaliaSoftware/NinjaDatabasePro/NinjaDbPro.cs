@@ -524,8 +524,7 @@ namespace TortaliaSoftware.NinjaDatabasePro
         /// </summary>
         private void Store(TableInfo table, RowEntry entry, byte[] record, bool isNew)
         {
-            Transaction transaction = _transaction;
-            bool ownSlotFree = !isNew && (!transaction.IsExplicit || transaction.Allocated.Contains(entry.Offset));
+            bool ownSlotFree = !isNew && (!_transaction.IsExplicit || _transaction.Allocated.Contains(entry.Offset));
             long oldOffset = entry.Offset;
             int oldLength = entry.Length;
             int oldCapacity = entry.Capacity;
@@ -550,7 +549,7 @@ namespace TortaliaSoftware.NinjaDatabasePro
                 }
                 else if (!isNew)
                 {
-                    transaction.FreeAtCommit.Add(new KeyValuePair<long, long>(oldOffset, oldCapacity));
+                    _transaction.FreeAtCommit.Add(new KeyValuePair<long, long>(oldOffset, oldCapacity));
                 }
                 entry.Offset = Allocate(record.Length);
                 entry.Length = record.Length;

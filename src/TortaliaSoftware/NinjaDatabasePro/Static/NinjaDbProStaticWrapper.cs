@@ -928,7 +928,7 @@ namespace TortaliaSoftware.NinjaDatabasePro.Static
         /// </summary>
         public static long Pack()
         {
-            // The count the library returns is passed through unchanged. The whole pack runs under
+            // The byte count the library returns is passed through unchanged. The whole pack runs under
             // the lock, so no save or load can interleave with it.
             lock (_locker)
             {
